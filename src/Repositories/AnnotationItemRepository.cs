@@ -1,0 +1,23 @@
+using Com.Brimedor.Domains.Entities;
+using Com.Brimedor.Domains.Enums;
+using Com.Brimedor.Domains.Models.Request;
+using Com.Brimedor.Domains.Models.Response;
+using Com.Brimedor.Entities;
+using Microsoft.EntityFrameworkCore;
+using System.Security.Cryptography;
+
+namespace Com.Brimedor.Repositories
+{
+    /// <summary>
+    /// Annotation items have only the generic repository operations, with no extra queries defined
+    /// here.
+    /// </summary>
+    public class AnnotationItemRepository : RepositoryBase<AnnotationItem>
+    {
+        #region Constructors
+        public AnnotationItemRepository(BrimedorContext context) : base(context)
+        {
+        }
+        #endregion
+    }
+}
