@@ -9,6 +9,7 @@ using Com.Brimedor.Services.Interfaces;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
+using AuthorizeAttribute = Com.Brimedor.Infrastructure.Helpers.AuthorizeAttribute;
 
 namespace Com.Brimedor.Controllers
 {

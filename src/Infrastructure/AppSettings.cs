@@ -10,6 +10,7 @@ namespace Com.Brimedor.Infrastructure
         public string FrontUrl { get; set; }
         public string AdminAddressId { get; set; }
         public string StreamFolder { get; set; }
+        public string OtpServerUrl { get; set; }
         public MailSettings MailSettings { get; set; }
         public ScheduleSettings ScheduleSettings { get; set; }
         public int NbMaximumVotant { get; set; }
@@ -41,6 +42,7 @@ namespace Com.Brimedor.Infrastructure
     {
         public float Tax { get; set; }
         public string StripeApiKey { get; set; }
+        public string StripeApiBase { get; set; }
     }
 
     public static class Constants

@@ -19,5 +19,16 @@ namespace Com.Brimedor.Repositories
         {
         }
         #endregion
+
+        /// <summary>
+        /// The item with its annotation and the annotation's article, or null.
+        /// </summary>
+        public async Task<AnnotationItem?> GetById(long id)
+        {
+            return await _context.AnnotationItems.AsNoTracking()
+                .Include(i => i.Annotation).ThenInclude(a => a.Article)
+                .Where(i => i.Id == id && !i.DeletedAt.HasValue)
+                .FirstOrDefaultAsync();
+        }
     }
 }

@@ -10,14 +10,8 @@ namespace Com.Brimedor.Repositories
     /// <summary>
     /// Comment repository with one query for reported comments.
     /// </summary>
-    public class CommentRepository : RepositoryBase<Comment>
+    public partial class CommentRepository : RepositoryBase<Comment>
     {
-        #region Constructors
-        public CommentRepository(BrimedorContext context) : base(context)
-        {
-          
-        }
-        #endregion
         #region Methods
         /// <summary>
         /// The inner join yields a comment once for each report, and grouping by id gathers those

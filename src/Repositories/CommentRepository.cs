@@ -4,7 +4,7 @@ using Com.Brimedor.Domains.Entities;
 
 namespace Com.Brimedor.Repositories
 {
-	public class CommentRepository : RepositoryBase<Comment>
+	public partial class CommentRepository : RepositoryBase<Comment>
 	{
 		public CommentRepository(BrimedorContext context) : base(context)
 		{ }			

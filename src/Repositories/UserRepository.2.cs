@@ -10,12 +10,8 @@ namespace Com.Brimedor.Repositories;
 /// <summary>
 /// Repository for users; every query here excludes soft-deleted rows, those with DeletedAt set.
 /// </summary>
-public class UserRepository : RepositoryBase<Domains.Entities.User>
+public partial class UserRepository : RepositoryBase<Domains.Entities.User>
 {
-    public UserRepository(BrimedorContext context) : base(context)
-    {
-    }
-
     public async Task<PaginationResult<Domains.Entities.User>> GetAllAsync(ListUserRequest request)
     {
         var query = _context.Users.AsNoTracking()

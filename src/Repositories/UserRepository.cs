@@ -19,7 +19,7 @@ namespace Com.Brimedor.Repositories
     /// <summary>
     /// Users have only the generic repository operations here, because the methods region is empty.
     /// </summary>
-    public class UserRepository : RepositoryBase<User>
+    public partial class UserRepository : RepositoryBase<User>
     {
         #region Constructors
         public UserRepository(BrimedorContext context) : base(context)

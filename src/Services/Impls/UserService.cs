@@ -7,6 +7,7 @@ using Com.Brimedor.Domains.Models.Request;
 using Com.Brimedor.Infrastructure;
 using Com.Brimedor.Infrastructure.Helpers;
 using Com.Brimedor.Models;
+using Com.Brimedor.Models.Request;
 using Com.Brimedor.Models.Response;
 using Com.Brimedor.Repositories;
 using Com.Brimedor.Services.Interfaces;
@@ -419,7 +420,7 @@ namespace Com.Brimedor.Services.Impls
 				var jsonRequest = JsonConvert.SerializeObject(request);
 				var content = new StringContent(jsonRequest, Encoding.UTF8, "application/json");
 
-				var response = await httpClient.PostAsync("https://mpc-auth-test.arthera.net/v1/login_otp", content);
+				var response = await httpClient.PostAsync(_appSettings.OtpServerUrl + "/v1/login_otp", content);
 				if (!response.IsSuccessStatusCode)
 				{
 					Console.WriteLine(response);
@@ -484,7 +485,7 @@ namespace Com.Brimedor.Services.Impls
 				var jsonRequest = JsonConvert.SerializeObject(request);
 				var content = new StringContent(jsonRequest, Encoding.UTF8, "application/json");
 
-				var response = await httpClient.PostAsync("https://mpc-auth-test.arthera.net/v1/get_otp", content);
+				var response = await httpClient.PostAsync(_appSettings.OtpServerUrl + "/v1/get_otp", content);
 				if (!response.IsSuccessStatusCode)
 				{
 					Console.WriteLine(response);

@@ -1,0 +1,42 @@
+using Com.Brimedor.Domains.Enums;
+using Microsoft.AspNetCore.SignalR;
+using System.Collections.Concurrent;
+
+namespace Com.Brimedor.Services.Impls
+{
+    /// <summary>
+    /// The connections open on the hub: connection id -> user id.
+    /// </summary>
+    public class SocketService
+    {
+        public ConcurrentDictionary<string, string> Sockets { get; } = new();
+    }
+
+    /// <summary>
+    /// The one-value payload of an event.
+    /// </summary>
+    public record ap<T>(T ArticleId);
+
+    /// <summary>
+    /// Each connection joins the group named after its role and is recorded in Sockets until it closes.
+    /// </summary>
+    public class SocketHub(SocketService socketService) : Hub
+    {
+        public override async Task OnConnectedAsync()
+        {
+            var userId = Context.User?.FindFirst("address")?.Value;
+            var role = Context.User?.FindFirst("http://schemas.microsoft.com/ws/2008/06/identity/claims/role")?.Value;
+            if (userId != null)
+                socketService.Sockets[Context.ConnectionId] = userId;
+            if (int.TryParse(role, out var roleValue))
+                await Groups.AddToGroupAsync(Context.ConnectionId, ((Role)roleValue).ToString());
+            await base.OnConnectedAsync();
+        }
+
+        public override Task OnDisconnectedAsync(Exception exception)
+        {
+            socketService.Sockets.TryRemove(Context.ConnectionId, out _);
+            return base.OnDisconnectedAsync(exception);
+        }
+    }
+}
