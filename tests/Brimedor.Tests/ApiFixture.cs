@@ -35,6 +35,7 @@ public class ApiFixture : IAsyncLifetime
     public WebApplicationFactory<Program> Factory { get; private set; }
     public string StreamFolder { get; } = Directory.CreateTempSubdirectory("brimedor-media").FullName;
     public TestUser Admin { get; private set; }
+    public string WebRoot => Factory.Services.GetRequiredService<IWebHostEnvironment>().WebRootPath;
 
     public async Task InitializeAsync()
     {

@@ -88,7 +88,7 @@ namespace Com.Brimedor.Services.Impls
                     SenderId = user.UserId
                 });
 
-                var userComments = await _uow.CommentRepository.FindByWhereAsync(x => x.ArticleId.Equals(cm.ArticleId) && !cm.UserId.Equals(user.UserId));
+                var userComments = await _uow.CommentRepository.FindByWhereAsync(x => x.ArticleId.Equals(cm.ArticleId) && !x.UserId.Equals(user.UserId));
                 var userIds = userComments?.Select(x => x.UserId).Distinct();
                 var notifsComment = userIds?.Select(x => new CreateNotificationRequest
                 {
