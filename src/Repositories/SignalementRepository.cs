@@ -50,6 +50,7 @@ namespace Com.Brimedor.Repositories
             if (signalement.AnnotationItem != null)
             {
                 _context.Entry(signalement.AnnotationItem).Reference(c => c.Annotation).Load();
+                _context.Entry(signalement.AnnotationItem.Annotation).Reference(a => a.Article).Load();
             }
         }
         /// <summary>
