@@ -8,6 +8,7 @@ using Com.Brimedor.Domains.Enums;
 using Com.Brimedor.Entities;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -40,6 +41,7 @@ public class ApiFixture : IAsyncLifetime
     public async Task InitializeAsync()
     {
         StandIns = StandInServer.Build(["--urls", "http://127.0.0.1:0"]);
+        StandIns.MapGet("/files/avatar.png", () => Results.File(File.ReadAllBytes("Templates/assets/logo.png"), "image/png"));
         await StandIns.StartAsync();
         StandInsUrl = StandIns.Urls.First();
         Factory = CreateFactory("brimedor_tests");
