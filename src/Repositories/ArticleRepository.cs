@@ -117,6 +117,7 @@ namespace Com.Brimedor.Repositories
             // Unlike the other queries, this one does not skip soft-deleted articles or filter on
             // status.
             return await _context.Articles.AsNoTracking()
+                .Include(a => a.Owner)
                 .Include(a => a.Votes)
                 .ThenInclude(v => v.User)
                 .Where(a => a.StartDate.HasValue && // Assurez-vous que StartDate n'est pas null

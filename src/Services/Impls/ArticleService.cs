@@ -1050,7 +1050,7 @@ namespace Com.Brimedor.Services.Impls
                 var usersHasVoted = article.Votes.Select(v => v.User).ToList() ?? new List<User>();
 
                 // Dégager la liste des utilisateurs sans votants
-                var receivers= users.Except(usersHasVoted);
+                var receivers= users.Where(u => !usersHasVoted.Any(v => v.UserId == u.UserId));
 
                 var emailReceivers= receivers?.Select(u => u.Email)?.ToList() ?? new List<string>();
 
