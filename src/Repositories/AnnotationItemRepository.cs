@@ -9,8 +9,8 @@ using System.Security.Cryptography;
 namespace Com.Brimedor.Repositories
 {
     /// <summary>
-    /// Annotation items have only the generic repository operations, with no extra queries defined
-    /// here.
+    /// Annotation items have the generic repository operations and one lookup with their
+    /// annotation and its article.
     /// </summary>
     public class AnnotationItemRepository : RepositoryBase<AnnotationItem>
     {
