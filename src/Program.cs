@@ -44,6 +44,7 @@ builder.Services.AddOptions<JwtBearerOptions>(JwtBearerDefaults.AuthenticationSc
 var app = builder.Build();
 
 var settings = app.Services.GetRequiredService<IOptions<AppSettings>>().Value;
+// The key first: CheckPaymentAsync sets the same key again, which then keeps this client and its address.
 StripeConfiguration.ApiKey = settings.PaymentSettings.StripeApiKey;
 StripeConfiguration.StripeClient = new StripeClient(settings.PaymentSettings.StripeApiKey, apiBase: settings.PaymentSettings.StripeApiBase);
 

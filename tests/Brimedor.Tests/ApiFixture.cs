@@ -94,9 +94,9 @@ public class ApiFixture : IAsyncLifetime
         return JsonDocument.Parse(body).RootElement;
     }
 
-    public T Db<T>(Func<BrimedorContext, T> query)
+    public T Db<T>(Func<BrimedorContext, T> query, WebApplicationFactory<Program> factory = null)
     {
-        using var scope = Factory.Services.CreateScope();
+        using var scope = (factory ?? Factory).Services.CreateScope();
         return query(scope.ServiceProvider.GetRequiredService<BrimedorContext>());
     }
 

@@ -2,7 +2,6 @@ using System.Net.Http.Json;
 using Com.Brimedor.Domains.Entities;
 using Com.Brimedor.Domains.Enums;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using static Brimedor.Tests.ApiFixture;
 
@@ -32,23 +31,16 @@ public class ScheduleTests(ApiFixture api)
         await using var factory = api.CreateFactory("brimedor_tests_mail_failure", new() { ["AppSettings:MailSettings:Port"] = "1" });
         var email = $"{Guid.NewGuid():N}@example.com";
         await Json(await factory.CreateClient().PostAsJsonAsync("/Users/oauth/sign-up", email));
-        ScheduledMailState Mail()
-        {
-            using var scope = factory.Services.CreateScope();
-            var mail = scope.ServiceProvider.GetRequiredService<Com.Brimedor.Entities.BrimedorContext>().ScheduledMails.Single(m => m.EmailReceivers == email);
-            return new(mail.Status, mail.NumberOfAttempts, mail.Log);
-        }
+        Com.Brimedor.Entities.ScheduledMail Mail() => api.Db(db => db.ScheduledMails.AsNoTracking().Single(m => m.EmailReceivers == email), factory);
 
-        await Eventually(() => Mail().Attempts == 3);
+        await Eventually(() => Mail().NumberOfAttempts == 3);
         await Task.Delay(2500);
 
-        var state = Mail();
-        Assert.Equal(MailStatus.FAILED, state.Status);
-        Assert.Equal(3, state.Attempts);
-        Assert.False(string.IsNullOrEmpty(state.Log));
+        var mail = Mail();
+        Assert.Equal(MailStatus.FAILED, mail.Status);
+        Assert.Equal(3, mail.NumberOfAttempts);
+        Assert.False(string.IsNullOrEmpty(mail.Log));
     }
-
-    private record ScheduledMailState(MailStatus Status, int Attempts, string Log);
 
     [Fact]
     public async Task PendingArticlesAreDecidedByTheirVotesAfterSevenDays()
