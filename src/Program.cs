@@ -4,6 +4,7 @@ using Com.Brimedor.Infrastructure;
 using Com.Brimedor.Repositories;
 using Com.Brimedor.Services.Impls;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Tokens;
@@ -53,7 +54,10 @@ using (var scope = app.Services.CreateScope())
     scope.ServiceProvider.GetRequiredService<BrimedorContext>().Database.EnsureCreated();
 }
 
-app.UseStaticFiles();
+// HLS playlists under StreamFolder: .m3u8 is not among the default content types.
+var contentTypes = new FileExtensionContentTypeProvider();
+contentTypes.Mappings[".m3u8"] = "application/vnd.apple.mpegurl";
+app.UseStaticFiles(new StaticFileOptions { ContentTypeProvider = contentTypes });
 app.UseAuthentication();
 app.UseMiddleware<AccountControlMiddleware>();
 app.MapControllers();

@@ -34,7 +34,7 @@ public class ApiFixture : IAsyncLifetime
     public WebApplication StandIns { get; private set; }
     public string StandInsUrl { get; private set; }
     public WebApplicationFactory<Program> Factory { get; private set; }
-    public string StreamFolder { get; } = Directory.CreateTempSubdirectory("brimedor-media").FullName;
+    public string StreamFolder => WebRoot;
     public TestUser Admin { get; private set; }
     public string WebRoot => Factory.Services.GetRequiredService<IWebHostEnvironment>().WebRootPath;
 
@@ -67,13 +67,13 @@ public class ApiFixture : IAsyncLifetime
             ["AppSettings:ConnectionString"] = connectionString,
             ["AppSettings:OtpServerUrl"] = StandInsUrl,
             ["AppSettings:PaymentSettings:StripeApiBase"] = StandInsUrl,
-            ["AppSettings:StreamFolder"] = StreamFolder,
             ["AppSettings:ScheduleSettings:Mailing"] = "* * * * * *",
             ["AppSettings:ScheduleSettings:Job"] = "* * * * * *",
         };
         foreach (var setting in settings ?? []) values[setting.Key] = setting.Value;
         return new WebApplicationFactory<Program>().WithWebHostBuilder(builder =>
-            builder.ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(values)));
+            builder.ConfigureAppConfiguration((context, config) => config.AddInMemoryCollection(values)
+                .AddInMemoryCollection([new("AppSettings:StreamFolder", context.HostingEnvironment.WebRootPath)])));
     }
 
     public static EncryptedPayload Encrypt(object payload)

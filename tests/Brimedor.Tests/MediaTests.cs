@@ -12,10 +12,10 @@ namespace Brimedor.Tests;
 [Collection("api")]
 public class MediaTests(ApiFixture api)
 {
-    private static byte[] Make(string input, string extension)
+    private static byte[] Make(string input, string extension, string codecs = "-pix_fmt yuv420p -c:v libx264 -c:a aac")
     {
         var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
-        using var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", $"-y -loglevel error {input} -t 1 -pix_fmt yuv420p -c:v libx264 -c:a aac {path}"));
+        using var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", $"-y -loglevel error {input} -t 1 {codecs} {path}"));
         ffmpeg.WaitForExit();
         var bytes = File.ReadAllBytes(path);
         File.Delete(path);
@@ -23,6 +23,8 @@ public class MediaTests(ApiFixture api)
     }
 
     private static byte[] Video() => Make("-f lavfi -i testsrc=size=64x48:rate=10 -f lavfi -i sine=frequency=440", ".mp4");
+
+    private static byte[] Audio() => Make("-f lavfi -i sine=frequency=880", ".mp3", "-c:a libmp3lame");
 
     private static ByteArrayContent FilePart(byte[] bytes, string contentType)
     {
@@ -44,7 +46,8 @@ public class MediaTests(ApiFixture api)
             { new StringContent("AUDIO"), "Formats" },
             { FilePart(Video(), "video/mp4"), "Files", "a.mp4" },
             { FilePart(Video(), "video/mp4"), "Files", "b.mp4" },
-            { FilePart(Make("-f lavfi -i sine=frequency=880", ".m4a"), "audio/mp4"), "Files", "c.m4a" },
+            { FilePart(Audio(), "audio/mpeg"), "Files", "c.mp3" },
+            { FilePart(Audio(), "audio/mpeg"), "Files", "d.mp3" },
         };
 
         await Json(await owner.Client.PutAsync($"/Articles/upload/{id}", form));
@@ -85,7 +88,10 @@ public class MediaTests(ApiFixture api)
 
         await Json(await owner.Client.PostAsync($"/Articles/concat_file/{id}", new FormUrlEncodedContent(new Dictionary<string, string> { ["Extension"] = "mp4", ["Formats"] = "VIDEO" })));
 
-        Assert.Equal($"stream/index_{id}_video/index_{id}_video.m3u8", (await Json(await owner.Client.GetAsync($"/Articles/{id}"))).GetProperty("videoUrl").GetString());
-        Assert.NotEmpty(Directory.GetFiles(Path.GetDirectoryName(Hls(id, "video")), "*.ts"));
+        var videoUrl = (await Json(await owner.Client.GetAsync($"/Articles/{id}"))).GetProperty("videoUrl").GetString();
+        Assert.Equal($"stream/index_{id}_video/index_{id}_video.m3u8", videoUrl);
+        var playlist = await api.Factory.CreateClient().GetStringAsync("/" + videoUrl);
+        var segment = playlist.Split('\n').First(line => line.EndsWith(".ts"));
+        Assert.Equal(HttpStatusCode.OK, (await api.Factory.CreateClient().GetAsync($"/stream/index_{id}_video/{segment}")).StatusCode);
     }
 }

@@ -192,7 +192,10 @@ namespace Com.Brimedor.Infrastructure.Helpers
                 }
 
                 // Appliquer la commande pour concaténer les vidéos et générer un fichier MP4
-                conversion.AddParameter("-filter_complex \"concat=n=" + videoParts.Count() + ":v=1:a=1 [v] [a]\" -map \"[v]\" -map \"[a]\"");
+                if (IsAudio(outputPath))
+                    conversion.AddParameter("-filter_complex \"concat=n=" + videoParts.Count() + ":v=0:a=1 [a]\" -map \"[a]\"");
+                else
+                    conversion.AddParameter("-filter_complex \"concat=n=" + videoParts.Count() + ":v=1:a=1 [v] [a]\" -map \"[v]\" -map \"[a]\"");
 
                 await conversion.Start();
             }
