@@ -6,6 +6,7 @@ cd "$(dirname "$0")/.."
 bash scripts/setup.sh
 bash scripts/postgres.sh
 bash scripts/smtp.sh
+mkdir -p .tools
 if ! (exec 3<>/dev/tcp/127.0.0.1/5090) 2>/dev/null; then
   nohup dotnet run --project stubs/StandIns > .tools/standins.log 2>&1 &
 fi

@@ -74,6 +74,7 @@ public class InteractionsTests(ApiFixture api)
         Assert.Equal(HttpStatusCode.Unauthorized, (await second.Client.DeleteAsync($"/Articles/{id}/comment/{commentId}")).StatusCode);
         await Json(await owner.Client.DeleteAsync($"/Articles/{id}/comment/{commentId}"));
         Assert.Single((await Json(await second.Client.GetAsync($"/Articles/{id}/comment"))).EnumerateArray());
+        Assert.Equal(1, (await Json(await owner.Client.GetAsync($"/Articles/{id}"))).GetProperty("commentCount").GetInt32());
     }
 
     [Fact]

@@ -35,7 +35,7 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
                 FundingAmount = u.FundingAmount,
                 Status = u.Status.ToString(),
                 Owner = u.Owner.ToUserDto(),
-                CommentCount = u.Comments.Count(),
+                CommentCount = u.Comments.Count(c => c.DeletedAt == null),
                 Contributors = (!onlyActive)
                     ? u.Contributors.Select(s => s.User.ToUserLightDto())?.ToList() :
                     u.Contributors.Where(c => c.Status.Equals(Domains.Enums.Status.APPROVED)).Select(u=>u.User.ToUserLightDto())?.ToList(),
