@@ -8,8 +8,8 @@ using Microsoft.EntityFrameworkCore;
 namespace Com.Brimedor.Repositories;
 
 /// <summary>
-/// Reads highlights of articles and their entries; every lookup skips highlights whose DeletedAt is
-/// set.
+/// Reads highlights of articles and their entries; every lookup skips highlights and entries whose
+/// DeletedAt is set.
 /// </summary>
 public class AnnotationRepository(BrimedorContext context) : RepositoryBase<Annotation>(context)
 {
@@ -20,7 +20,7 @@ public class AnnotationRepository(BrimedorContext context) : RepositoryBase<Anno
         // requested; otherwise AnnotationItems come back unloaded.
         if (request.AnnotationIds.Any())
             articles = articles
-                .Include(a => a.AnnotationItems)
+                .Include(a => a.AnnotationItems.Where(ai => !ai.DeletedAt.HasValue))
                     .ThenInclude(a => a.User)
                 .Include(a => a.AnnotationItems)
                     .ThenInclude(a => a.Signalements)
@@ -28,17 +28,18 @@ public class AnnotationRepository(BrimedorContext context) : RepositoryBase<Anno
                     .ThenInclude(a => a.LikeAnnotationItems)
                 .Where(a => request.AnnotationIds.Contains(a.AnnotationId));
 
-        if (request.ForHistory)
-        {
-            for (int i = 0; i < articles.Count(); i++)
-                articles.ElementAt(i).AnnotationItems = articles.ElementAt(i).AnnotationItems.Where(b => b.Status == Status.REJECTED).ToArray();
-        }
         // Search is an exact match on the whole highlight text, not a substring match.
         if (!string.IsNullOrEmpty(request.Search)) articles = articles.Where(e => e.AnnotationText.Equals(request.Search));
 
         // Page 0 and page 1 both return the first page; for example, Page 3 with PageSize 20 skips
         // 40 rows and takes 20.
         var data = await articles.OrderByDescending(m => m.CreatedAt).Skip(Math.Max(request.Page - 1, 0) * request.PageSize).Take(request.PageSize).ToListAsync();
+        // History holds the REJECTED entries of the returned rows.
+        if (request.ForHistory)
+        {
+            foreach (var annotation in data)
+                annotation.AnnotationItems = annotation.AnnotationItems.Where(b => b.Status == Status.REJECTED).ToArray();
+        }
 
         // The total is counted on the filtered query before paging, so it covers every matching
         // highlight, not just this page.
@@ -58,7 +59,7 @@ public class AnnotationRepository(BrimedorContext context) : RepositoryBase<Anno
         var annotation = await _context.Annotations
             .AsNoTracking()
             .Include(a => a.Creator)
-            .Include(a => a.AnnotationItems)
+            .Include(a => a.AnnotationItems.Where(ai => !ai.DeletedAt.HasValue))
                 .ThenInclude(a => a.User)
             .Include(a => a.AnnotationItems)
                 .ThenInclude(a => a.Signalements)
@@ -83,7 +84,7 @@ public class AnnotationRepository(BrimedorContext context) : RepositoryBase<Anno
         var annotation = await _context.Annotations
             .AsNoTracking()
             .Include(a => a.Creator)
-            .Include(a => a.AnnotationItems)
+            .Include(a => a.AnnotationItems.Where(ai => !ai.DeletedAt.HasValue))
                 .ThenInclude(a => a.User)
             .Include(a => a.AnnotationItems)
                 .ThenInclude(a => a.Signalements)
@@ -101,7 +102,7 @@ public class AnnotationRepository(BrimedorContext context) : RepositoryBase<Anno
         var annotation = await _context.Annotations
             .AsNoTracking()
             .Include(a => a.Creator)
-            .Include(a => a.AnnotationItems)
+            .Include(a => a.AnnotationItems.Where(ai => !ai.DeletedAt.HasValue))
                 .ThenInclude(a => a.User)
             .Include(a => a.AnnotationItems)
                 .ThenInclude(a => a.Signalements)

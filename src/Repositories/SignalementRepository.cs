@@ -54,13 +54,14 @@ namespace Com.Brimedor.Repositories
             }
         }
         /// <summary>
-        /// Loads the comment and its article, but not the annotation item, and returns null for an
-        /// unknown id.
+        /// Loads the comment and its article, or the annotation item with its annotation and article,
+        /// and returns null for an unknown id.
         /// </summary>
         public async Task<Signalement> GetById(long id)
         {
             var data = await _context.Signalements.AsNoTracking()
                 .Include(s => s.Comment).ThenInclude(c => c.Article)
+                .Include(s => s.AnnotationItem).ThenInclude(i => i.Annotation).ThenInclude(a => a.Article)
                 .Where(s => s.Id == id).FirstOrDefaultAsync();
             return data;
         }

@@ -10,8 +10,12 @@ namespace Brimedor.Tests;
 [Collection("api")]
 public class AnnotationsTests(ApiFixture api)
 {
+    // An annotation without items answers null for them.
+    private static IEnumerable<JsonElement> Items(JsonElement annotation) =>
+        annotation.GetProperty("annotationItems") is { ValueKind: JsonValueKind.Array } items ? items.EnumerateArray() : [];
+
     private static JsonElement Item(JsonElement annotation, string content) =>
-        annotation.GetProperty("annotationItems").EnumerateArray().Single(i => i.GetProperty("content").GetString() == content);
+        Items(annotation).Single(i => i.GetProperty("content").GetString() == content);
 
     [Fact]
     public async Task AnnotationsAreCreatedReadModeratedAndDeleted()
@@ -22,13 +26,14 @@ public class AnnotationsTests(ApiFixture api)
         var moderator = await api.NewUser(Role.MODERATOR);
         var id = await api.NewArticle(owner);
 
-        await Json(await author.Client.PostAsJsonAsync($"/Articles/{id}/annotation", new { annotationId = "p-1", annotationText = "un passage", content = "Première note" }));
+        await Json(await author.Client.PostAsJsonAsync($"/Articles/{id}/annotation", new { annotationId = "p-1", annotationText = "un passage", content = "Première note", sources = new[] { new { name = "premier", sourceUrl = "http://localhost/premier" } } }));
         await Json(await other.Client.PostAsJsonAsync($"/Articles/{id}/annotation", new { annotationId = "p-1", content = "Seconde note", sources = new[] { new { name = "ref", sourceUrl = "http://localhost/ref" } } }));
         Assert.Equal(2, api.Db(db => db.Notifications.Count(n => n.ReceiverId == owner.Id && n.ArticleId == id)));
 
         var bySlug = await Json(await other.Client.GetAsync($"/Articles/{id}/annotation?slug=p-1"));
         var annotationId = bySlug.GetProperty("id").GetInt64();
         var withSources = await Json(await other.Client.GetAsync($"/Articles/{id}/annotation/{annotationId}"));
+        Assert.Equal("premier", Item(withSources, "Première note").GetProperty("sources")[0].GetProperty("name").GetString());
         Assert.Equal("ref", Item(withSources, "Seconde note").GetProperty("sources")[0].GetProperty("name").GetString());
         Assert.Equal(annotationId, (await Json(await other.Client.GetAsync($"/Articles/{id}/annotation?text=un passage"))).GetProperty("id").GetInt64());
         Assert.Equal(HttpStatusCode.BadRequest, (await other.Client.GetAsync($"/Articles/{id}/annotation")).StatusCode);
@@ -50,6 +55,8 @@ public class AnnotationsTests(ApiFixture api)
 
         Assert.Equal(HttpStatusCode.BadRequest, (await author.Client.DeleteAsync($"/Articles/{id}/annotation/item/{firstItem}")).StatusCode);
         await Json(await moderator.Client.DeleteAsync($"/Articles/{id}/annotation/item/{firstItem}"));
+        foreach (var read in new[] { $"/Articles/{id}/annotation/{annotationId}", $"/Articles/{id}/annotation?slug=p-1", $"/Articles/{id}/annotation?text=un passage" })
+            Assert.DoesNotContain(Items(await Json(await other.Client.GetAsync(read))), i => i.GetProperty("id").GetInt64() == firstItem);
         Assert.Equal(HttpStatusCode.BadRequest, (await author.Client.DeleteAsync($"/Articles/{id}/annotation/{annotationId}")).StatusCode);
         await Json(await moderator.Client.DeleteAsync($"/Articles/{id}/annotation/{annotationId}"));
         Assert.Equal(HttpStatusCode.BadRequest, (await other.Client.GetAsync($"/Articles/{id}/annotation/{annotationId}")).StatusCode);
@@ -69,8 +76,8 @@ public class AnnotationsTests(ApiFixture api)
         var highlighted = all.EnumerateArray().ToDictionary(a => a.GetProperty("annotationId").GetString(), a => a.GetProperty("isHighlighted").GetBoolean());
         Assert.True(highlighted["kept"]);
         Assert.False(highlighted["dropped"]);
-        var history = await Json(await owner.Client.GetAsync($"/Articles/{id}/annotation/all?annotationIds=dropped&forHistory=true"));
-        Assert.Equal("refusée", history.GetProperty("rows")[0].GetProperty("annotationItems")[0].GetProperty("content").GetString());
+        var history = await Json(await owner.Client.GetAsync($"/Articles/{id}/annotation/all?annotationIds=kept&annotationIds=dropped&forHistory=true"));
+        Assert.Equal(["refusée"], history.GetProperty("rows").EnumerateArray().SelectMany(Items).Select(i => i.GetProperty("content").GetString()));
     }
 
     [Fact]

@@ -40,6 +40,7 @@ public class ReportsTests(ApiFixture api)
 
         Assert.Equal(HttpStatusCode.Unauthorized, (await reporter.Client.DeleteAsync($"/Articles/signal/{commentSignal}")).StatusCode);
         await Json(await owner.Client.DeleteAsync($"/Articles/signal/{commentSignal}"));
-        Assert.False(api.Db(db => db.Signalements.Any(s => s.Id == commentSignal)));
+        await Json(await api.Admin.Client.DeleteAsync($"/Articles/signal/{annotationSignal}"));
+        Assert.False(api.Db(db => db.Signalements.Any(s => s.Id == commentSignal || s.Id == annotationSignal)));
     }
 }

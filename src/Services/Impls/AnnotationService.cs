@@ -55,6 +55,38 @@ namespace Com.Brimedor.Services.Impls
             // AnnotationId, so the same AnnotationId can exist under different articles.
             Annotation annot = await _uow.AnnotationRepository.FindByConditionAsync(a => a.ArticleId.Equals(articleId) && a.AnnotationId.Equals(request.AnnotationId));
 
+            AnnotationItem annotItem = new()
+            {
+                Content = request.Content,
+                Status = Domains.Enums.Status.PENDING,
+                UserId = user.UserId,
+            };
+
+            //Save Source
+            foreach (DocumentRequest docReq in request.Sources)
+            {
+                // When the content does not deserialize to a file, path stays null, and the
+                // document is still recorded with its name and SourceUrl.
+                string path = null;
+                FileBase64 file = FileManager.Serialize(docReq.ContentBase64);
+                if (file != null)
+                {
+                    // A GUID file name keeps uploads with the same original name from
+                    // overwriting each other.
+                    string filename = Guid.NewGuid() + "." + file.Extension;
+                    await FileManager.Upload(file.Base64, Constants.DOCUMENT_FOLDER, filename);
+                    path = $"{Constants.DOCUMENT_FOLDER}/{filename}";
+                }
+
+                annotItem.AnnotationItemDocuments.Add(new Document
+                {
+                    Name = docReq.Name,
+                    SourceUrl = docReq.SourceUrl,
+                    Path = path,
+                    Type = DocumentType.ANNOTATIONSOURCE
+                });
+            }
+
             if(annot == null)
             {
                 annot = await _uow.AnnotationRepository.InsertAsync(new Annotation
@@ -63,15 +95,7 @@ namespace Com.Brimedor.Services.Impls
                     AnnotationText = request.AnnotationText,
                     ArticleId = articleId,
                     CreatedBy = user.UserId,
-                    AnnotationItems = new List<AnnotationItem>
-                    {
-                        new AnnotationItem
-                        {
-                             Content = request.Content,
-                             Status = Domains.Enums.Status.PENDING,
-                             UserId = user.UserId,
-                        }
-                    }
+                    AnnotationItems = new List<AnnotationItem> { annotItem }
                 });
                 // The Id is generated on save, so Complete must run before it is read.
                 _uow.Complete();
@@ -79,39 +103,7 @@ namespace Com.Brimedor.Services.Impls
             }
             else
             {
-                AnnotationItem annotItem = new()
-                {
-                    Content = request.Content,
-                    Status = Domains.Enums.Status.PENDING,
-                    UserId = user.UserId,
-                    AnnotationId = annot.Id
-                };
-
-                //Save Source
-                foreach (DocumentRequest docReq in request.Sources)
-                {
-                    // When the content does not deserialize to a file, path stays null, and the
-                    // document is still recorded with its name and SourceUrl.
-                    string path = null;
-                    FileBase64 file = FileManager.Serialize(docReq.ContentBase64);
-                    if (file != null)
-                    {
-                        // A GUID file name keeps uploads with the same original name from
-                        // overwriting each other.
-                        string filename = Guid.NewGuid() + "." + file.Extension;
-                        await FileManager.Upload(file.Base64, Constants.DOCUMENT_FOLDER, filename);
-                        path = $"{Constants.DOCUMENT_FOLDER}/{filename}";
-                    }
-
-                    annotItem.AnnotationItemDocuments.Add(new Document
-                    {
-                        Name = docReq.Name,
-                        SourceUrl = docReq.SourceUrl,
-                        Path = path,
-                        Type = DocumentType.ANNOTATIONSOURCE
-                    });
-                }
-
+                annotItem.AnnotationId = annot.Id;
                 annotItem = await _uow.AnnotationItemRepository.InsertAsync(annotItem);
                 // The item and its documents are saved together in one Complete, after all the
                 // uploads.

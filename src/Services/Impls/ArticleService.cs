@@ -1008,7 +1008,7 @@ namespace Com.Brimedor.Services.Impls
         {
             var signal = await _uow.SignalementRepository.GetById(idSignal);
             if (signal == null) throw new Exception("SIGNAL_NOT_FOUND");
-            if (signal.Comment.Article.OwnerId != user.UserId && user.Role< Role.SCIENTIFICCOMMITTEE)
+            if ((signal.Comment?.Article ?? signal.AnnotationItem.Annotation.Article).OwnerId != user.UserId && user.Role< Role.SCIENTIFICCOMMITTEE)
                 throw new UnauthorizedAccessException("UNAUTHORIZED");
             var ok= _uow.SignalementRepository.Delete(signal);
             _uow.Complete();
