@@ -34,7 +34,6 @@ public class ApiFixture : IAsyncLifetime
     public WebApplication StandIns { get; private set; }
     public string StandInsUrl { get; private set; }
     public WebApplicationFactory<Program> Factory { get; private set; }
-    public string StreamFolder => WebRoot;
     public TestUser Admin { get; private set; }
     public string WebRoot => Factory.Services.GetRequiredService<IWebHostEnvironment>().WebRootPath;
 
@@ -71,6 +70,7 @@ public class ApiFixture : IAsyncLifetime
             ["AppSettings:ScheduleSettings:Job"] = "* * * * * *",
         };
         foreach (var setting in settings ?? []) values[setting.Key] = setting.Value;
+        // Streams go under the web root, as they do when the program runs from src/.
         return new WebApplicationFactory<Program>().WithWebHostBuilder(builder =>
             builder.ConfigureAppConfiguration((context, config) => config.AddInMemoryCollection(values)
                 .AddInMemoryCollection([new("AppSettings:StreamFolder", context.HostingEnvironment.WebRootPath)])));

@@ -33,7 +33,7 @@ public class MediaTests(ApiFixture api)
         return content;
     }
 
-    private string Hls(long id, string kind) => Path.Combine(api.StreamFolder, "stream", $"index_{id}_{kind}", $"index_{id}_{kind}.m3u8");
+    private string Hls(long id, string kind) => Path.Combine(api.WebRoot, "stream", $"index_{id}_{kind}", $"index_{id}_{kind}.m3u8");
 
     [Fact]
     public async Task UploadJoinsTheFilesOfAFormatAndConvertsEachToHls()
