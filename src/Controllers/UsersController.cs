@@ -168,7 +168,7 @@ namespace Com.Brimedor.Controllers
             }
         }
 
-        [Authorize()]
+        [Authorize(Role.SUPERADMIN)]
         [HttpDelete("{id}")]
         [ProducesResponseType(typeof(bool), 200)]
         public async Task<IActionResult> DeleteUser(string id)
@@ -261,12 +261,14 @@ namespace Com.Brimedor.Controllers
             }
         }
 
+        [Authorize()]
         [HttpPut("{id}/step/{step}")]
         [ProducesResponseType(typeof(bool), 200)]
         public async Task<IActionResult> UpdateUser(string id, int step)
         {
             try
             {
+                if (!id.Equals(UserId) && UserIdentity.Role != Role.SUPERADMIN) return Unauthorized("NOT_AUTHORIZED");
                 var updated = await _userService.UpdateUserStep(id, step);
 
                 return Ok(new { updated = updated });

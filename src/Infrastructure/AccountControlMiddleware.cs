@@ -43,7 +43,7 @@ namespace Com.Brimedor.Infrastructure
                             return;
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception ex) when (ex.Message == "USER_NOT_FOUND")
                     {
                         context.Response.StatusCode = 403;
                         await context.Response.WriteAsync(ex.Message);

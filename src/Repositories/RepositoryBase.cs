@@ -97,11 +97,12 @@ namespace Com.Brimedor.Repositories
         }
 
         /// <summary>
-        /// The entity is looked up first, so a missing id passes null to Remove.
+        /// The entity is looked up first; a missing id deletes nothing and answers false.
         /// </summary>
         public async Task<bool> DeleteAsync(long Id)
         {
             var entity = await GetAsync(Id);
+            if (entity == null) return false;
             _entities.Remove(entity);
 
             return true;

@@ -90,6 +90,7 @@ public class InteractionsTests(ApiFixture api)
         Assert.Equal(2, unread.GetProperty("totalRowCount").GetInt32());
         var notificationId = unread.GetProperty("rows")[0].GetProperty("id").GetInt64();
         await Json(await owner.Client.PostAsync($"/Notifications/{notificationId}/toggle-read", null));
+        Assert.Equal(HttpStatusCode.BadRequest, (await commenter.Client.PostAsync($"/Notifications/{notificationId}/toggle-read", null)).StatusCode);
 
         var read = await Json(await owner.Client.GetAsync("/Notifications?isRead=true&pagination=false"));
         Assert.Equal(notificationId, Assert.Single(read.EnumerateArray()).GetProperty("id").GetInt64());

@@ -44,11 +44,16 @@ public class ReviewTests(ApiFixture api)
         Assert.Equal(HttpStatusCode.Unauthorized, (await stranger.Client.PutAsJsonAsync($"/Articles/{id}/update-status", new { status = "PUBLISHED" })).StatusCode);
 
         api.Db(db => db.Articles.Where(a => a.Id == id).ExecuteUpdate(s => s.SetProperty(a => a.Status, Status.APPROVED)));
-        await Json(await owner.Client.PutAsJsonAsync($"/Articles/{id}", new { status = "DRAFT", title = "Après", description = "D" }));
+        var cover = "data:image/png;base64," + Convert.ToBase64String(File.ReadAllBytes("Templates/assets/logo.png"));
+        await Json(await owner.Client.PutAsJsonAsync($"/Articles/{id}", new { status = "DRAFT", title = "Après", description = "D", coverBase64 = cover }));
         await Json(await owner.Client.PutAsJsonAsync($"/Articles/{id}/update-status", new { status = "PUBLISHED" }));
 
         Assert.Equal(Status.PUBLISHED, StatusOf(id));
         Assert.Equal("Après", api.Db(db => db.Articles.Single(a => a.Id == id).Title));
+        await Json(await owner.Client.PutAsJsonAsync($"/Articles/{id}", new { status = "PUBLISHED", title = "Après", description = "D", coverBase64 = cover }));
+        var directCover = api.Db(db => db.Articles.Single(a => a.Id == id).CoverImage);
+        await Json(await owner.Client.PutAsJsonAsync($"/Articles/{id}/update-status", new { status = "PUBLISHED" }));
+        Assert.Equal(directCover, api.Db(db => db.Articles.Single(a => a.Id == id).CoverImage));
         Assert.Equal(HttpStatusCode.BadRequest, (await owner.Client.PutAsJsonAsync($"/Articles/{id}/update-status", new { status = "UNKNOWN" })).StatusCode);
     }
 

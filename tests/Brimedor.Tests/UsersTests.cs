@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using Com.Brimedor.Domains.Enums;
+using Microsoft.EntityFrameworkCore;
 using Xunit;
 using static Brimedor.Tests.ApiFixture;
 
@@ -19,6 +20,17 @@ public class UsersTests(ApiFixture api)
 
         await Json(await user.Client.DeleteAsync("/Users/me"));
         Assert.Equal(HttpStatusCode.Forbidden, (await user.Client.GetAsync("/Users/current")).StatusCode);
+    }
+
+    [Fact]
+    public async Task AFailingAccountLookupIsAServerErrorNotARefusedAccount()
+    {
+        await using var factory = api.CreateFactory("brimedor_tests_lookup_failure");
+        api.Db(db => db.Database.ExecuteSqlRaw("ALTER TABLE \"Documents\" RENAME TO \"DocumentsGone\""), factory);
+        var client = factory.CreateClient();
+        client.DefaultRequestHeaders.Authorization = api.Admin.Client.DefaultRequestHeaders.Authorization;
+
+        Assert.Equal(HttpStatusCode.InternalServerError, (await client.GetAsync("/Users/current")).StatusCode);
     }
 
     [Fact]
@@ -74,11 +86,16 @@ public class UsersTests(ApiFixture api)
         Assert.Equal(api.Db(db => db.Users.Count(u => u.Role == Role.MODERATOR)), moderators);
 
         await Json(await user.Client.PutAsync($"/Users/{user.Id}/step/2", null));
+        var other = await api.NewUser();
+        Assert.Equal(HttpStatusCode.Unauthorized, (await other.Client.PutAsync($"/Users/{user.Id}/step/3", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await api.Factory.CreateClient().PutAsync($"/Users/{user.Id}/step/3", null)).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await user.Client.PutAsync($"/Users/{user.Id}/toggle-voting", null)).StatusCode);
         var voting = await Json(await api.Admin.Client.PutAsync($"/Users/{user.Id}/toggle-voting", null));
         Assert.True(voting.GetProperty("active").GetBoolean());
         Assert.Equal(2, api.Db(db => db.Users.Single(u => u.UserId == user.Id).Step));
 
+        Assert.Equal(HttpStatusCode.Unauthorized, (await other.Client.DeleteAsync($"/Users/{user.Id}")).StatusCode);
+        Assert.Null(api.Db(db => db.Users.Single(u => u.UserId == user.Id).DeletedAt));
         await Json(await api.Admin.Client.DeleteAsync($"/Users/{user.Id}"));
         Assert.NotNull(api.Db(db => db.Users.Single(u => u.UserId == user.Id).DeletedAt));
     }

@@ -160,17 +160,25 @@ namespace Com.Brimedor.Infrastructure.Helpers
             string tempDir = uploadsFolder + "/" + Guid.NewGuid().ToString();
             Directory.CreateDirectory(tempDir);
 
-            foreach (var part in fileParts)
+            try
             {
-                if (part == null || part.Length == 0)
-                    continue; // Skip empty parts
-
-                // Sauvegarder la partie de la vidéo dans le répertoire temporaire
-                string tempPath = Path.Combine(tempDir, Path.GetFileName(part.FileName).Replace("\"", string.Empty));
-                using (var stream = new FileStream(tempPath, FileMode.Create))
+                foreach (var part in fileParts)
                 {
-                    await part.CopyToAsync(stream);
+                    if (part == null || part.Length == 0)
+                        continue; // Skip empty parts
+
+                    // Sauvegarder la partie de la vidéo dans le répertoire temporaire
+                    string tempPath = Path.Combine(tempDir, Path.GetFileName(part.FileName).Replace("\"", string.Empty));
+                    using (var stream = new FileStream(tempPath, FileMode.Create))
+                    {
+                        await part.CopyToAsync(stream);
+                    }
                 }
+            }
+            catch
+            {
+                Directory.Delete(tempDir, true);
+                throw;
             }
 
             await AssembleVideoAsync(tempDir, filePath);
@@ -216,7 +224,7 @@ namespace Com.Brimedor.Infrastructure.Helpers
             string outputFile = Path.Combine(outputDir, indexName + ".m3u8");
 
             var conversion = await FFmpeg.Conversions.New()
-                .AddParameter("-i " + inputPath)
+                .AddParameter("-i \"" + inputPath + "\"")
                 .AddParameter("-codec: copy")
                 .AddParameter("-start_number 0")
                 .AddParameter("-hls_time 10")

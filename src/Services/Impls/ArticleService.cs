@@ -207,7 +207,7 @@ namespace Com.Brimedor.Services.Impls
                     {
                         string folder = _appSettings.StreamFolder;
                         var file = parts.MorceauxFiles.FirstOrDefault();
-                        string filename = Guid.NewGuid().ToString() + "." + Path.GetExtension(file.FileName);
+                        string filename = Guid.NewGuid().ToString() + Path.GetExtension(file.FileName);
                         
                         if (parts.MorceauxFiles.Count() == 1)
                         {
@@ -276,7 +276,7 @@ namespace Com.Brimedor.Services.Impls
             {
                 string format = request.Formats.ToLower();
                 var folder = _env.WebRootPath;
-                string filename = Guid.NewGuid().ToString() + "." + request.Extension;
+                string filename = Guid.NewGuid().ToString() + "." + Path.GetFileName(request.Extension);
                 string tempInputFolder = $"{folder}/TempPartFile_article_{id}_{format}";
                 string tempOutputFolder = $"{folder}/Temp_article_{id}_{format}";
                 // crée le dossier s'il n'existe pas
@@ -705,6 +705,9 @@ namespace Com.Brimedor.Services.Impls
                 article.Title = article.TitleDraft ?? article.Title;
                 article.Description = article.DescriptionDraft ?? article.Description;
                 article.CoverImage = article.CoverImageDraft ?? article.CoverImage;
+                article.TitleDraft = null;
+                article.DescriptionDraft = null;
+                article.CoverImageDraft = null;
                 var documentsDraft = article.ArticleDocuments.Where(a => a.Type == DocumentType.ARTICLESOURCEDRAFT).ToList();
                 var documentsToSubstitute = article.ArticleDocuments.Where(a => a.Type == DocumentType.ARTICLESOURCE).ToList();
                 _uow.DocumentRepository.DeleteRange(documentsToSubstitute);

@@ -58,7 +58,7 @@ namespace Com.Brimedor.Services.Impls
         {
             var notif = await _uow.NotificationRepository.GetByIdAsync(id);
 
-            if (notif is null) throw new Exception("NOTIFICATION_NOT_FOUND");
+            if (notif is null || notif.ReceiverId != user.UserId) throw new Exception("NOTIFICATION_NOT_FOUND");
 
             notif.ReadAt = notif.ReadAt is null ? DateTime.UtcNow : null;
 

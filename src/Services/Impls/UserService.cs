@@ -62,7 +62,7 @@ namespace Com.Brimedor.Services.Impls
 			try
 			{
 				User user = await _uow.UserRepository.GetUserByAddress(address);
-				if (user == null || (!user.Role.Equals(Role.SUPERADMIN) && !user.UserId.Equals(address))) throw new Exception("USER_NOT_FOUND");
+				if (user == null || (!usr.Role.Equals(Role.SUPERADMIN) && !usr.UserId.Equals(address))) throw new Exception("USER_NOT_FOUND");
 
 				return UserAssembler.ToUserDto(user);
 			}
@@ -202,6 +202,7 @@ namespace Com.Brimedor.Services.Impls
 			try
 			{
 				var entity = await _uow.UserRepository.FindByConditionAsync(u => u.UserId.Equals(userId));
+				if (entity == null) throw new Exception("USER_NOT_FOUND");
 				entity.DeletedAt = DateTime.UtcNow;
 
 				var deleted = _uow.UserRepository.Update(entity);
@@ -284,7 +285,7 @@ namespace Com.Brimedor.Services.Impls
 			{
 				var user = await _uow.UserRepository.FindByConditionAsync(u => u.Email == request.Email);
 				var hashedPswd = Utils.Hash(request.Password);
-				if (user == null || !user.Password.Equals(hashedPswd, StringComparison.Ordinal)) throw new Exception("WRONG_CREDENTIAL");
+				if (user == null || !hashedPswd.Equals(user.Password, StringComparison.Ordinal)) throw new Exception("WRONG_CREDENTIAL");
 				long timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 				var otpRequest = new MpcOtpRequest()
 				{
@@ -414,7 +415,7 @@ namespace Com.Brimedor.Services.Impls
 
 		public async Task<McpOtpCheckingResponse?> CheckOpt(MpcOtpChecking request)
 		{
-			var httpClient = new HttpClient();
+			using var httpClient = new HttpClient();
 			try
 			{
 				var jsonRequest = JsonConvert.SerializeObject(request);
@@ -473,7 +474,7 @@ namespace Com.Brimedor.Services.Impls
 		}
 		private async Task<string?> GetOptAsync(MpcOtpRequest request, bool allowExistingEmail = false)
 		{
-			var httpClient = new HttpClient();
+			using var httpClient = new HttpClient();
 			try
 			{
 				if (!allowExistingEmail)
@@ -493,7 +494,7 @@ namespace Com.Brimedor.Services.Impls
 
 				var jsonResponse = await response.Content.ReadAsStringAsync();
 				McpOtpResponse data = JsonConvert.DeserializeObject<McpOtpResponse>(jsonResponse);
-				return data.Otp;
+				return data?.Otp;
 			}
 			catch (Exception)
 			{
