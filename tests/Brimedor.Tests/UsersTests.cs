@@ -25,6 +25,7 @@ public class UsersTests(ApiFixture api)
     [Fact]
     public async Task AFailingAccountLookupIsAServerErrorNotARefusedAccount()
     {
+        // The account lookup reads the user's documents too: without their table it fails.
         await using var factory = api.CreateFactory("brimedor_tests_lookup_failure");
         api.Db(db => db.Database.ExecuteSqlRaw("ALTER TABLE \"Documents\" RENAME TO \"DocumentsGone\""), factory);
         var client = factory.CreateClient();
