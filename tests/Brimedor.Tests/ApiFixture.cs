@@ -87,6 +87,11 @@ public class ApiFixture : IAsyncLifetime
 
     public record EncryptedPayload(string Iv, string Token);
 
+    /// <summary>
+    /// The logo as the data URI that covers and avatars are sent as.
+    /// </summary>
+    public static string LogoDataUri => "data:image/png;base64," + Convert.ToBase64String(File.ReadAllBytes("Templates/assets/logo.png"));
+
     public static async Task<JsonElement> Json(HttpResponseMessage response)
     {
         var body = await response.Content.ReadAsStringAsync();

@@ -30,7 +30,7 @@ public class ArticlesTests(ApiFixture api)
     {
         var committee = await api.NewUser(Role.SCIENTIFICCOMMITTEE);
         var owner = await api.NewUser();
-        var cover = "data:image/png;base64," + Convert.ToBase64String(File.ReadAllBytes("Templates/assets/logo.png"));
+        var cover = LogoDataUri;
 
         var created = await Json(await owner.Client.PostAsJsonAsync("/Articles", new
         {

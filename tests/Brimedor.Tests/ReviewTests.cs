@@ -44,7 +44,7 @@ public class ReviewTests(ApiFixture api)
         Assert.Equal(HttpStatusCode.Unauthorized, (await stranger.Client.PutAsJsonAsync($"/Articles/{id}/update-status", new { status = "PUBLISHED" })).StatusCode);
 
         api.Db(db => db.Articles.Where(a => a.Id == id).ExecuteUpdate(s => s.SetProperty(a => a.Status, Status.APPROVED)));
-        var cover = "data:image/png;base64," + Convert.ToBase64String(File.ReadAllBytes("Templates/assets/logo.png"));
+        var cover = LogoDataUri;
         await Json(await owner.Client.PutAsJsonAsync($"/Articles/{id}", new { status = "DRAFT", title = "Après", description = "D", coverBase64 = cover }));
         await Json(await owner.Client.PutAsJsonAsync($"/Articles/{id}/update-status", new { status = "PUBLISHED" }));
 

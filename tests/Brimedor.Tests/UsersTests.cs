@@ -65,7 +65,7 @@ public class UsersTests(ApiFixture api)
     public async Task ProfileRolesSearchCountStepVotingAndDeletion()
     {
         var user = await api.NewUser();
-        var avatar = "data:image/png;base64," + Convert.ToBase64String(File.ReadAllBytes("Templates/assets/logo.png"));
+        var avatar = LogoDataUri;
         await Json(await user.Client.PutAsJsonAsync("/Users", new
         {
             email = user.Email, firstname = "Zoé", lastname = "Martin", avatarBase64 = avatar,
