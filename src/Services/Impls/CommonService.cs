@@ -32,9 +32,9 @@ namespace Com.Brimedor.Services.Impls
                 await _uow.ResourceRepository.InsertAsync(new Domains.Entities.Resource() { Label = newResource });
                 _uow.Complete();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                // ignored
+                throw;
             }
 
             return await GetResources();

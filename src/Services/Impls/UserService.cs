@@ -425,6 +425,7 @@ namespace Com.Brimedor.Services.Impls
 				if (!response.IsSuccessStatusCode)
 				{
 					Console.WriteLine(response);
+					return null;
 				}
 
 				var jsonResponse = await response.Content.ReadAsStringAsync();
