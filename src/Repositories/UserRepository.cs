@@ -17,7 +17,7 @@ using Npgsql;
 namespace Com.Brimedor.Repositories
 {
     /// <summary>
-    /// Users have only the generic repository operations here, because the methods region is empty.
+    /// The user repository's constructor; its queries are in UserRepository.Queries.cs.
     /// </summary>
     public partial class UserRepository : RepositoryBase<User>
     {
