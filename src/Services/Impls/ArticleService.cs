@@ -72,8 +72,7 @@ namespace Com.Brimedor.Services.Impls
                     });
                     path = null;
                 }
-                var b = await _uow.CommentRepository.InsertAsync(comment);
-                var cm = b;
+                var cm = await _uow.CommentRepository.InsertAsync(comment);
                 _uow.Complete();
                 _uow.Load(cm, it => it.Article);
                 _uow.Load(cm, it => it.User);
@@ -120,7 +119,7 @@ namespace Com.Brimedor.Services.Impls
                     await FileManager.Upload(file.Base64, _env.WebRootPath, coverImage);
                 }
             }
-            var a = await _uow.ArticleRepository.InsertAsync(new Article
+            var article = await _uow.ArticleRepository.InsertAsync(new Article
             {
                 Description = request.Description,
                 FundingCollected = request.FundingCollected,
@@ -142,7 +141,6 @@ namespace Com.Brimedor.Services.Impls
                 TokenId = request.TokenId,
                 StartDate = request.StartDate
             });
-            var article = a;
 
             foreach (var req in request.Documents)
             {
@@ -404,8 +402,7 @@ namespace Com.Brimedor.Services.Impls
             try
             {
                 var status = (Status)Enum.Parse(typeof(Status), request.Status);
-                var b = await _uow.ArticleRepository.GetById(id);
-                var article =b;
+                var article = await _uow.ArticleRepository.GetById(id);
                 if (article.OwnerId != user.UserId &&  user.Role< Role.SCIENTIFICCOMMITTEE)
                 {
                     throw new UnauthorizedAccessException("NOT_AUTHORIZED");
@@ -520,22 +517,20 @@ namespace Com.Brimedor.Services.Impls
             try
             {
                
-                var a = await _uow.ArticleRepository.GetAsync(id);
-                var article = a;
+                var article = await _uow.ArticleRepository.GetAsync(id);
                 if (article == null) throw new Exception("ARTICLE_NOT_FOUND");
                 var spr = await _uow.SupporterRepository.FindByConditionAsync(p => p.StripePaymentId.Equals(request.PaymentIntentId));
                 if (spr != null) throw new Exception("PAYMENT_ALREADY_DONE");
 
                 var paymentIntent =await CheckPaymentAsync(request.PaymentIntentId);
 
-                var su = await _uow.SupporterRepository.InsertAsync(new Supporter
+                var support = await _uow.SupporterRepository.InsertAsync(new Supporter
                 {
                     UserId = user.UserId,
                     ArticleId = id,
                     FundAmount = paymentIntent.Amount / 100f,
                     StripePaymentId = paymentIntent.Id
                 });
-                var support = su;
 
                 //message au porteur de projet en attente de finance
                 article.FundingCollected += (paymentIntent.Amount / 100f);
@@ -686,8 +681,7 @@ namespace Com.Brimedor.Services.Impls
 
         public async Task<bool> UpdateStatus(UserIdentity user, long id, UpdateStatusRequest request)
         {
-            var a = await _uow.ArticleRepository.GetById(id);
-            var article = a;
+            var article = await _uow.ArticleRepository.GetById(id);
             bool statusChange = !request.Status.Equals(article?.Status.ToString());
             if (article == null) throw new Exception("PROJECT_NOT_FOUND");
             var status = (Status)Enum.Parse(typeof(Status), request.Status);
@@ -777,14 +771,13 @@ namespace Com.Brimedor.Services.Impls
         {
             try
             {
-                var a = new Signalement
+                var signalement = new Signalement
                 {
                     AutreRaison = request.AutreRaison,
                     RaisonSignalement = (ReportingReason)Enum.Parse(typeof(ReportingReason), request.Raison),
                     UserId = user.UserId,
                     Statut = ReportingStatus.PENDING
                 };
-                var signalement = a;
                 if (isComment)
                     signalement.CommentId = id;
                 else
@@ -924,8 +917,7 @@ namespace Com.Brimedor.Services.Impls
         public async Task<bool> VoteProject(UserIdentity user, long articleId, bool aproved, string comment)
         {
             if (user.Role < Role.SCIENTIFICCOMMITTEE) throw new UnauthorizedAccessException("NOT_AUTHORIZED");
-            var a = await _uow.ArticleRepository.GetArticleVote(articleId);
-            var article = a;
+            var article = await _uow.ArticleRepository.GetArticleVote(articleId);
             if (article == null) throw new Exception("ARTICLE_NOT_FOUND");
 
             var difference = DateTime.UtcNow - article.CreatedAt;
