@@ -133,7 +133,7 @@ namespace Com.Brimedor.Services.Impls
 
             // Every client in the USER group receives only the article id and has to refetch the
             // annotations itself.
-            await _hubContext.Clients.Group(Domains.Enums.Role.USER.ToString()).SendAsync(Constants.OnNewAnnotation, new ap<long>(articleId));
+            await _hubContext.Clients.Group(Domains.Enums.Role.USER.ToString()).SendAsync(Constants.OnNewAnnotation, new ArticlePayload<long>(articleId));
 
             return ok;
         }
@@ -270,7 +270,7 @@ namespace Com.Brimedor.Services.Impls
 
             // Clients are told about every status change, including values other than APPROVED and
             // REJECTED, which get no personal notification.
-            await _hubContext.Clients.Group(Role.USER.ToString()).SendAsync(Constants.OnAnnotationStatusChange, new ap<long>(annot.Annotation.ArticleId));
+            await _hubContext.Clients.Group(Role.USER.ToString()).SendAsync(Constants.OnAnnotationStatusChange, new ArticlePayload<long>(annot.Annotation.ArticleId));
 
             return updated;
 

@@ -13,9 +13,9 @@ namespace Com.Brimedor.Services.Impls
     }
 
     /// <summary>
-    /// The one-value payload of an event.
+    /// The payload of an event about one article.
     /// </summary>
-    public record ap<T>(T ArticleId);
+    public record ArticlePayload<T>(T ArticleId);
 
     /// <summary>
     /// Each connection joins the group named after its role and is recorded in Sockets until it closes.
