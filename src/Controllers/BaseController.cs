@@ -1,5 +1,6 @@
 using Com.Brimedor.Models;
 using Microsoft.AspNetCore.Mvc;
+using System.Security.Claims;
 
 namespace Com.Brimedor.Controllers
 {
@@ -12,7 +13,7 @@ namespace Com.Brimedor.Controllers
             .SingleOrDefault();
 
         protected string UserRole => User.Claims
-            .Where(c => c.Type == "http://schemas.microsoft.com/ws/2008/06/identity/claims/role")
+            .Where(c => c.Type == ClaimTypes.Role)
             .Select(c => c.Value)
             .SingleOrDefault();
 
@@ -26,7 +27,7 @@ namespace Com.Brimedor.Controllers
                 };
 
                 if (long.TryParse(User.Claims
-                    .Where(c => c.Type == "http://schemas.microsoft.com/ws/2008/06/identity/claims/role")
+                    .Where(c => c.Type == ClaimTypes.Role)
                     .Select(c => c.Value)
                     .SingleOrDefault(), out var lRole)) b.Role = (Domains.Enums.Role)lRole; else b.Role = null;
 

@@ -38,14 +38,14 @@ namespace Com.Brimedor.Infrastructure
                         UserDto? user = await userService.GetUserById(userIdClaim);
                         if (user == null)
                         {
-                            context.Response.StatusCode = 403;
+                            context.Response.StatusCode = StatusCodes.Status403Forbidden;
                             await context.Response.WriteAsync("USER_NOT_FOUND");
                             return;
                         }
                     }
                     catch (Exception ex) when (ex.Message == "USER_NOT_FOUND")
                     {
-                        context.Response.StatusCode = 403;
+                        context.Response.StatusCode = StatusCodes.Status403Forbidden;
                         await context.Response.WriteAsync(ex.Message);
                         return;
                     }

@@ -1,6 +1,7 @@
 using Com.Brimedor.Domains.Enums;
 using Microsoft.AspNetCore.SignalR;
 using System.Collections.Concurrent;
+using System.Security.Claims;
 
 namespace Com.Brimedor.Services.Impls
 {
@@ -25,7 +26,7 @@ namespace Com.Brimedor.Services.Impls
         public override async Task OnConnectedAsync()
         {
             var userId = Context.User?.FindFirst("address")?.Value;
-            var role = Context.User?.FindFirst("http://schemas.microsoft.com/ws/2008/06/identity/claims/role")?.Value;
+            var role = Context.User?.FindFirst(ClaimTypes.Role)?.Value;
             if (userId != null)
                 socketService.Sockets[Context.ConnectionId] = userId;
             if (int.TryParse(role, out var roleValue))

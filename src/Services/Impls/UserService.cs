@@ -144,8 +144,8 @@ namespace Com.Brimedor.Services.Impls
 					Subject = new ClaimsIdentity(new List<Claim>
 					{
 						new Claim("address", user.UserId),
-						new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress", user.Email),
-						new Claim("http://schemas.microsoft.com/ws/2008/06/identity/claims/role", ((int)(Role)Enum.Parse(typeof(Role), user.Role)).ToString()),
+						new Claim(ClaimTypes.Email, user.Email),
+						new Claim(ClaimTypes.Role, ((int)(Role)Enum.Parse(typeof(Role), user.Role)).ToString()),
 					}),
 					Expires = expiration.HasValue ? expiration : DateTime.UtcNow.AddDays(3),
 					SigningCredentials = new SigningCredentials(new SymmetricSecurityKey(key), SecurityAlgorithms.HmacSha256Signature)
@@ -369,7 +369,7 @@ namespace Com.Brimedor.Services.Impls
 				if (request.Token == null) throw new Exception("INVALID_TOKEN");
 
 				ClaimsPrincipal claimsPrincipal = GetPrincipalFromToken(request.Token);
-				string mail = claimsPrincipal.FindFirst("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress")?.Value;
+				string mail = claimsPrincipal.FindFirst(ClaimTypes.Email)?.Value;
 
 				var entity = await _uow.UserRepository.FindByConditionAsync(u => u.Email == mail);
 				if (entity == null) throw new Exception("USER_NOT_FOUND");
