@@ -245,11 +245,11 @@ namespace Com.Brimedor.Controllers
         }
 
         [HttpPost("check-otp")]
-        public async Task<IActionResult> CheckOpt([FromBody] MpcOtpChecking request)
+        public async Task<IActionResult> CheckOtp([FromBody] MpcOtpChecking request)
         {
             try
             {
-                var requests = await _userService.CheckOpt(request);
+                var requests = await _userService.CheckOtp(request);
 
                 return Ok(requests);
             }

@@ -293,7 +293,7 @@ namespace Com.Brimedor.Services.Impls
 					User_id = request.Email
 				};
 
-				var otp = await GetOptAsync(otpRequest, true);
+				var otp = await GetOtpAsync(otpRequest, true);
 				if (otp == null) throw new Exception("GET_OTP_FAILED");
 				var otpChecking = new MpcOtpChecking()
 				{
@@ -301,7 +301,7 @@ namespace Com.Brimedor.Services.Impls
 					Otp = otp,
 					User_id = request.Email
 				};
-				var check = await CheckOpt(otpChecking);
+				var check = await CheckOtp(otpChecking);
 				if (check == null) throw new Exception("VERIF_OTP_FAILED");
 				var dto = UserAssembler.ToUserConnectedDto(user);
 				dto.HashedUserId = check.HashedUserId;
@@ -394,7 +394,7 @@ namespace Com.Brimedor.Services.Impls
 		{
 			try
 			{
-				string otp = await GetOptAsync(request, false);
+				string otp = await GetOtpAsync(request, false);
 				// send mail
 				var mailContent = _mailingService.CreateOtpContent(otp);
 				await _mailingService.InsertNewMail(new ScheduledMailCreateRequest
@@ -413,7 +413,7 @@ namespace Com.Brimedor.Services.Impls
 			}
 		}
 
-		public async Task<McpOtpCheckingResponse?> CheckOpt(MpcOtpChecking request)
+		public async Task<McpOtpCheckingResponse?> CheckOtp(MpcOtpChecking request)
 		{
 			using var httpClient = new HttpClient();
 			try
@@ -473,7 +473,7 @@ namespace Com.Brimedor.Services.Impls
 
 			return ok;
 		}
-		private async Task<string?> GetOptAsync(MpcOtpRequest request, bool allowExistingEmail = false)
+		private async Task<string?> GetOtpAsync(MpcOtpRequest request, bool allowExistingEmail = false)
 		{
 			using var httpClient = new HttpClient();
 			try

@@ -29,7 +29,7 @@ namespace Com.Brimedor.Services.Interfaces
         Task<UserConnected> CreateUserByMail(string mail);
         Task<UserConnected> SetPassword(SetPasswordRequest request);
         Task<bool> GetOtpByMailAsync(MpcOtpRequest request);
-        Task<McpOtpCheckingResponse> CheckOpt(MpcOtpChecking request);
+        Task<McpOtpCheckingResponse> CheckOtp(MpcOtpChecking request);
         Task<bool> UpdateUserStep(string id, int step);
         Task<bool> ToggleVoting(string id);
         Task<bool> RequestForResetPassword(string mail);
