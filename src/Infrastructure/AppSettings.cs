@@ -1,4 +1,3 @@
-using Com.Brimedor.Infrastructure.DAOs;
 using Microsoft.AspNetCore.Http;
 
 namespace Com.Brimedor.Infrastructure

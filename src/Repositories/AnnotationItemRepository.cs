@@ -1,7 +1,6 @@
 using Com.Brimedor.Domains.Entities;
 using Com.Brimedor.Domains.Enums;
 using Com.Brimedor.Domains.Models.Request;
-using Com.Brimedor.Domains.Models.Response;
 using Com.Brimedor.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.Security.Cryptography;

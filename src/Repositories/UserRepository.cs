@@ -1,17 +1,12 @@
 using Com.Brimedor.Domains.Entities;
 using Com.Brimedor.Domains.Enums;
-using Com.Brimedor.Domains.Models.Request.User;
 using Com.Brimedor.Models.Response;
 using Com.Brimedor.Entities;
 using Microsoft.EntityFrameworkCore;
 using System.Security.Cryptography;
 using Com.Brimedor.Models;
-using Com.Brimedor.Helpers;
 using Com.Brimedor.Models.Request;
 using Com.Brimedor.Domains;
-using Com.Brimedor.Services.Mails.Models;
-using Pagination = Com.Brimedor.Models.Pagination;
-using Com.Brimedor.Domains.Models.Response;
 using Npgsql;
 
 namespace Com.Brimedor.Repositories

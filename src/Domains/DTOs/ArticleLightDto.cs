@@ -1,5 +1,4 @@
 using Com.Brimedor.Domains.DTOs;
-using Com.Brimedor.Domains.Models.Users;
 
 namespace Com.Brimedor.Domains.Dtos
 {

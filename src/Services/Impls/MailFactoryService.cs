@@ -1,6 +1,5 @@
 using Com.Brimedor.Entities;
 using Com.Brimedor.Infrastructure.Helpers;
-using Com.Brimedor.Infrastructure.Settings;
 using Com.Brimedor.Repositories;
 using Com.Brimedor.Services.Interfaces;
 using MailKit.Net.Smtp;

@@ -3,7 +3,6 @@ using Com.Brimedor.Domains.Entities;
 using Com.Brimedor.Domains.Enums;
 using Com.Brimedor.Entities;
 using Com.Brimedor.Infrastructure.Helpers;
-using Com.Brimedor.Infrastructure.Settings;
 using Com.Brimedor.Models.Request;
 using Com.Brimedor.Repositories;
 using Com.Brimedor.Services.Interfaces;
