@@ -13,13 +13,13 @@ namespace Com.Brimedor.Repositories;
 /// </summary>
 public class AnnotationRepository(BrimedorContext context) : RepositoryBase<Annotation>(context)
 {
-    public async Task<PaginationResult<Annotation>> GetAllAsync(long ArticleId, ListAnnotationRequest request)
+    public async Task<PaginationResult<Annotation>> GetAllAsync(long articleId, ListAnnotationRequest request)
     {
-        var articles = _context.Annotations.AsNoTracking().Where(c => c.ArticleId.Equals(ArticleId) && !c.DeletedAt.HasValue);
+        var annotations = _context.Annotations.AsNoTracking().Where(c => c.ArticleId.Equals(articleId) && !c.DeletedAt.HasValue);
         // Entries and their users, reports and likes are loaded only when specific ids are
         // requested; otherwise AnnotationItems come back unloaded.
         if (request.AnnotationIds.Any())
-            articles = articles
+            annotations = annotations
                 .Include(a => a.AnnotationItems.Where(ai => !ai.DeletedAt.HasValue))
                     .ThenInclude(a => a.User)
                 .Include(a => a.AnnotationItems)
@@ -29,11 +29,11 @@ public class AnnotationRepository(BrimedorContext context) : RepositoryBase<Anno
                 .Where(a => request.AnnotationIds.Contains(a.AnnotationId));
 
         // Search is an exact match on the whole highlight text, not a substring match.
-        if (!string.IsNullOrEmpty(request.Search)) articles = articles.Where(e => e.AnnotationText.Equals(request.Search));
+        if (!string.IsNullOrEmpty(request.Search)) annotations = annotations.Where(e => e.AnnotationText.Equals(request.Search));
 
         // Page 0 and page 1 both return the first page; for example, Page 3 with PageSize 20 skips
         // 40 rows and takes 20.
-        var data = await articles.OrderByDescending(m => m.CreatedAt).Skip(Math.Max(request.Page - 1, 0) * request.PageSize).Take(request.PageSize).ToListAsync();
+        var data = await annotations.OrderByDescending(m => m.CreatedAt).Skip(Math.Max(request.Page - 1, 0) * request.PageSize).Take(request.PageSize).ToListAsync();
         // History holds the REJECTED entries of the returned rows.
         if (request.ForHistory)
         {
@@ -43,7 +43,7 @@ public class AnnotationRepository(BrimedorContext context) : RepositoryBase<Anno
 
         // The total is counted on the filtered query before paging, so it covers every matching
         // highlight, not just this page.
-        return new PaginationResult<Annotation>(1, request.Page, request.PageSize, articles.Count(), data);
+        return new PaginationResult<Annotation>(1, request.Page, request.PageSize, annotations.Count(), data);
     }
 
     public async Task<List<string>> GetHighlightedId(IEnumerable<string> ids)

@@ -218,59 +218,59 @@ namespace Com.Brimedor.Services.Impls
         {
             // This lookup must bring Annotation.Article with it, because the ownership check below
             // reads it.
-            var annot = await _uow.AnnotationItemRepository.GetById(id);
-            if (annot == null)
+            var item = await _uow.AnnotationItemRepository.GetById(id);
+            if (item == null)
                 throw new Exception("ANNOTATION_NOT_FOUND");
 
             // The article owner may always moderate items, and any role at or above MODERATOR may
             // moderate any item.
-            if (!annot.Annotation.Article.OwnerId.Equals(user.UserId) && user.Role < Role.MODERATOR)
+            if (!item.Annotation.Article.OwnerId.Equals(user.UserId) && user.Role < Role.MODERATOR)
                 throw new UnauthorizedAccessException("UNAUTHORIZED");
 
             // Enum.Parse is case-sensitive and throws ArgumentException for an unknown name. It
             // also accepts numeric strings, including numbers that match no defined member.
-            annot.Status = (Status)Enum.Parse(typeof(Status), request.Status);
-            annot.UpdatedAt = DateTime.UtcNow;
+            item.Status = (Status)Enum.Parse(typeof(Status), request.Status);
+            item.UpdatedAt = DateTime.UtcNow;
 
 
-            var updated = _uow.AnnotationItemRepository.Update(annot);
+            var updated = _uow.AnnotationItemRepository.Update(item);
             // The status is saved before notifying, so a failure while sending the notification
             // does not undo the change.
             _uow.Complete();
 
             // Notifier l'utilisateur que son annotation a été acceptée
-            if (annot.Status == Status.APPROVED)
+            if (item.Status == Status.APPROVED)
             {
-                NotifContentDto notifContent = _mailingService.CreateNotifContent(annot, Domains.Enums.NotificationType.ANNOTATION_APPROVED);
+                NotifContentDto notifContent = _mailingService.CreateNotifContent(item, Domains.Enums.NotificationType.ANNOTATION_APPROVED);
 
                 CreateNotificationRequest notifRequest = new()
                 {
                     Subject = notifContent.Subject,
                     Content = notifContent.Content,
                     Category = Domains.Enums.NotificationCategory.INFORMATION,
-                    ArticleId = annot.Annotation.ArticleId,
-                    ReceiverId = annot.UserId
+                    ArticleId = item.Annotation.ArticleId,
+                    ReceiverId = item.UserId
                 };
                 await _notificationService.Save(notifRequest);
             }
-            else if (annot.Status == Status.REJECTED)
+            else if (item.Status == Status.REJECTED)
             {
-                NotifContentDto notifContent = _mailingService.CreateNotifContent(annot, Domains.Enums.NotificationType.ANNOTATION_REJECTED);
+                NotifContentDto notifContent = _mailingService.CreateNotifContent(item, Domains.Enums.NotificationType.ANNOTATION_REJECTED);
 
                 CreateNotificationRequest notifRequest = new()
                 {
                     Subject = notifContent.Subject,
                     Content = notifContent.Content,
                     Category = Domains.Enums.NotificationCategory.INFORMATION,
-                    ArticleId = annot.Annotation.ArticleId,
-                    ReceiverId = annot.UserId
+                    ArticleId = item.Annotation.ArticleId,
+                    ReceiverId = item.UserId
                 };
                 await _notificationService.Save(notifRequest);
             }
 
             // Clients are told about every status change, including values other than APPROVED and
             // REJECTED, which get no personal notification.
-            await _hubContext.Clients.Group(Role.USER.ToString()).SendAsync(Constants.OnAnnotationStatusChange, new ArticlePayload<long>(annot.Annotation.ArticleId));
+            await _hubContext.Clients.Group(Role.USER.ToString()).SendAsync(Constants.OnAnnotationStatusChange, new ArticlePayload<long>(item.Annotation.ArticleId));
 
             return updated;
 
@@ -278,8 +278,8 @@ namespace Com.Brimedor.Services.Impls
 
         public async Task<bool> DeleteItem(UserIdentity user, long id)
         {
-            AnnotationItem annot = await _uow.AnnotationItemRepository.GetAsync(id);
-            if (annot == null)
+            AnnotationItem item = await _uow.AnnotationItemRepository.GetAsync(id);
+            if (item == null)
                 throw new Exception("ANNOTATION_NOT_FOUND");
 
             if (user.Role < Role.MODERATOR)
@@ -287,8 +287,8 @@ namespace Com.Brimedor.Services.Impls
 
             // Soft delete, as for whole annotations; the item row and its documents stay in the
             // store.
-            annot.DeletedAt = DateTime.UtcNow;
-            var deleted = _uow.AnnotationItemRepository.Update(annot);
+            item.DeletedAt = DateTime.UtcNow;
+            var deleted = _uow.AnnotationItemRepository.Update(item);
             _uow.Complete();
 
             return deleted;
@@ -301,15 +301,15 @@ namespace Com.Brimedor.Services.Impls
         /// </summary>
         public async Task<bool> LikeOrDislikeAnnotationItem(UserIdentity user, long itemId, bool like = true)
         {
-            LikeAnnotationItem annot = await _uow.LikeAnnotationItemRepository.FindByConditionAsync(a => a.UserId == user.UserId && a.AnnotationItemId == itemId);
+            LikeAnnotationItem reaction = await _uow.LikeAnnotationItemRepository.FindByConditionAsync(a => a.UserId == user.UserId && a.AnnotationItemId == itemId);
             bool isCreatedOrUpdated = false;
 
 
             // Liker et dislike l'annotation et on souhaite pas garder l'historique 
 
-            if (annot == null)
+            if (reaction == null)
             {
-                annot = await _uow.LikeAnnotationItemRepository.InsertAsync(new LikeAnnotationItem
+                reaction = await _uow.LikeAnnotationItemRepository.InsertAsync(new LikeAnnotationItem
                 {
                     UserId = user.UserId,
                     AnnotationItemId = itemId,
@@ -320,37 +320,37 @@ namespace Com.Brimedor.Services.Impls
             else
             {
                 // On evite evite le cas ou soft delete le même champ
-                if (annot.DeletedAt != null)
+                if (reaction.DeletedAt != null)
                 {
                     // A revived row takes the new value, whatever it held before it was cleared.
-                    annot.Like = like;
-                    annot.DeletedAt = null;
+                    reaction.Like = like;
+                    reaction.DeletedAt = null;
                 }
                 else
                 {
                     // si le like est le même on soft delete le like
-                    if (annot.Like == like)
+                    if (reaction.Like == like)
                     {
                         // Clicking the same reaction twice clears it by soft delete, not by
                         // removing the row, so the next click revives this row.
-                        annot.DeletedAt = DateTime.UtcNow;
+                        reaction.DeletedAt = DateTime.UtcNow;
                     }
                     else
                     {
                         // An opposite reaction flips the value in place, so the user never holds a
                         // like and a dislike at once.
-                        annot.Like = like;
+                        reaction.Like = like;
                     }
                 }
 
-                annot.UpdatedAt = DateTime.UtcNow;
-                isCreatedOrUpdated = _uow.LikeAnnotationItemRepository.Update(annot);
+                reaction.UpdatedAt = DateTime.UtcNow;
+                isCreatedOrUpdated = _uow.LikeAnnotationItemRepository.Update(reaction);
             }
             _uow.Complete();
 
             // Any row with a generated Id counts as success, including a reaction that was just
             // cleared.
-            if(annot!= null && annot.Id > 0)
+            if(reaction!= null && reaction.Id > 0)
             {
                 isCreatedOrUpdated = true;
             }

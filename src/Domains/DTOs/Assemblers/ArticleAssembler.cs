@@ -233,8 +233,8 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
                 Formats = u.Formats,
                 Files = new List<FormFileRequest>()
             };
-            IEnumerable<IFormFile> videofirst;
-            IEnumerable<IFormFile> audiofirst;
+            IEnumerable<IFormFile> videoFiles;
+            IEnumerable<IFormFile> audioFiles;
 
 
 
@@ -251,25 +251,25 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
                          // Matches on a case-sensitive substring of the content type, so
                          // "video/mp4" goes into this group. A file whose type contains neither
                          // "video" nor "audio" lands in no group.
-                         videofirst = u.Files.Where(x=>x.ContentType.Contains("video"));
+                         videoFiles = u.Files.Where(x=>x.ContentType.Contains("video"));
                         // Empty groups are never added, so Files can hold fewer entries than
                         // Formats. Its positions line up with Formats only when every declared
                         // format has files.
-                        if(videofirst!=null && videofirst.Count()>0)
+                        if(videoFiles!=null && videoFiles.Count()>0)
                         {
-                            FormFileRequest cau = new FormFileRequest();
-                            cau.MorceauxFiles = videofirst.ToList();
-                            request.Files.Add(cau);
+                            FormFileRequest fileGroup = new FormFileRequest();
+                            fileGroup.MorceauxFiles = videoFiles.ToList();
+                            request.Files.Add(fileGroup);
                         }
                         break;
 
                     case "AUDIO":
-                        audiofirst =u.Files.Where(x => x.ContentType.Contains("audio"));
-                        if (audiofirst != null && audiofirst.Count() > 0)
+                        audioFiles =u.Files.Where(x => x.ContentType.Contains("audio"));
+                        if (audioFiles != null && audioFiles.Count() > 0)
                         {
-                            FormFileRequest cau = new FormFileRequest();
-                            cau.MorceauxFiles = audiofirst.ToList();
-                            request.Files.Add(cau);
+                            FormFileRequest fileGroup = new FormFileRequest();
+                            fileGroup.MorceauxFiles = audioFiles.ToList();
+                            request.Files.Add(fileGroup);
                         }
                         break;
                     default: continue;
