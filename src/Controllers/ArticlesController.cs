@@ -85,7 +85,7 @@ namespace Com.Brimedor.Controllers
         {
             try
             {
-                return Ok(await _articleService.UploadBypart(this.UserIdentity, id, request));
+                return Ok(await _articleService.UploadByPart(this.UserIdentity, id, request));
             }
             catch (Exception ex)
             {

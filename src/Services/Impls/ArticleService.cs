@@ -249,7 +249,7 @@ namespace Com.Brimedor.Services.Impls
                 throw;
             }
         }
-        public async Task<bool> UploadBypart(UserIdentity user, long id, UploadArticleFilesByPartRequest request)
+        public async Task<bool> UploadByPart(UserIdentity user, long id, UploadArticleFilesByPartRequest request)
         {
             try
             {

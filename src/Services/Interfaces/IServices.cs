@@ -43,7 +43,7 @@ namespace Com.Brimedor.Services.Interfaces
         Task<ArticleDto> Get(UserIdentity user, long id);
         Task<ArticleDto> Create(UserIdentity user, CreateArticleRequest request);
         Task<bool> Upload(UserIdentity user, long id, UploadFilesRequest request);
-        Task<bool> UploadBypart(UserIdentity user, long id, UploadArticleFilesByPartRequest request);
+        Task<bool> UploadByPart(UserIdentity user, long id, UploadArticleFilesByPartRequest request);
         Task<bool> ConcatFile(UserIdentity user, long id, ConcatFileRequest request);
         Task<bool> Update(UserIdentity user, long id, UpdateArticleRequest request);
         Task<PaginationResult<ArticleLightDto>> GetAll(UserIdentity user, ListArticleRequest request);
